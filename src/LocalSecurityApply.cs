@@ -249,7 +249,7 @@ namespace Domain_Watcher
     /// state. Several workers call it at once, so every database access is done under the Main.DB
     /// lock.
     /// </summary>
-    private void QueryPC(string PC_Name)
+    public void QueryPC(string PC_Name)
     {
       NetFunc net = new NetFunc();
 
