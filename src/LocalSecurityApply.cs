@@ -75,7 +75,7 @@ namespace Domain_Watcher
       try
       {
         this.LIST.Columns[0].Width = Convert.ToInt32(this.LIST.Width / 2);
-        this.LIST.Columns[0].Width = Convert.ToInt32(this.LIST.Width / 2);
+        this.LIST.Columns[1].Width = Convert.ToInt32(this.LIST.Width / 2);
       }
       catch { }
       
@@ -87,7 +87,7 @@ namespace Domain_Watcher
       try
       {
         this.LIST.Columns[0].Width = Convert.ToInt32(this.LIST.Width / 2);
-        this.LIST.Columns[0].Width = Convert.ToInt32(this.LIST.Width / 2);
+        this.LIST.Columns[1].Width = Convert.ToInt32(this.LIST.Width / 2);
       }
       catch { }
     }
@@ -97,7 +97,7 @@ namespace Domain_Watcher
       try
       {
         this.LIST.Columns[0].Width = Convert.ToInt32(this.LIST.Width / 2);
-        this.LIST.Columns[0].Width = Convert.ToInt32(this.LIST.Width / 2);
+        this.LIST.Columns[1].Width = Convert.ToInt32(this.LIST.Width / 2);
       }
       catch { }
 
