@@ -451,11 +451,17 @@
       }
      }
      Monitor.Enter(this.TableIndexInt);
-     foreach(DataRow row in Indexes)
+     try
      {
-      TableIndexInt.Rows.Remove(row);
+      foreach(DataRow row in Indexes)
+      {
+       TableIndexInt.Rows.Remove(row);
+      }
      }
-     Monitor.Exit(this.TableIndexInt);
+     finally
+     {
+      Monitor.Exit(this.TableIndexInt);
+     }
 
      Childs=null;
      ChildsCount=0;
@@ -466,9 +472,8 @@
 	  bool ret=false;
 	  foreach(DataRow row in TableIndexInt.Rows)
 	  {
-	    // The link row is found by the child's ID alone and not by Me, so a child that is linked
-	    // to several parents can lose the link of a different parent.
-	    if(row[ChildRow.Table.TableName].Equals(ChildRow["ID"]))
+	    // The link row must join this child to Me, as the child can be linked to other parents too.
+	    if(row[ChildRow.Table.TableName].Equals(ChildRow["ID"]) && row[TableMeInt.TableName].Equals(Me["ID"]))
 	    {
 	      TableIndexInt.Rows.Remove(row);
 	      ret=true;

@@ -498,6 +498,8 @@ namespace Domain_Watcher
     
 		private void toolStripButton2_Click(object sender, System.EventArgs e)
 		{
+      // The button stays disabled until the run ends, so a press while it waits starts no second run.
+      this.toolStripButton2.Enabled = false;
       Tasks = new System.Collections.Queue();
       Results = new System.Collections.Queue();
 
@@ -530,14 +532,14 @@ namespace Domain_Watcher
             OUT[4] = L.Index.ToString();
 
             lst.Add(OUT);
-            this.TaskExitCounter++;
+            Interlocked.Increment(ref this.TaskExitCounter);
 
             // RefreshCounter counts computers with at least one checked task, because each such
             // worker refreshes its computer once, after all its tasks.
             if (!FLAG)
             {
               FLAG = true;
-              this.RefreshCounter++;
+              Interlocked.Increment(ref this.RefreshCounter);
             }
           }
         }
@@ -593,6 +595,7 @@ namespace Domain_Watcher
       // Saving happens only after all workers have finished refreshing, so the file gets the
       // rebuilt inventory.
       Main.DB.SAVE();
+      this.toolStripButton2.Enabled = true;
     }
 
     protected override void Dispose( bool disposing )

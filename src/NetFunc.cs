@@ -46,7 +46,7 @@ namespace Domain_Watcher
     private static long GetRID(string pc, string name)
     {
       int sidSize = 0, domainSize = 0;
-      Int16 use = 0;
+      NetworkAPI.SID_NAME_USE use = 0;
       NetworkAPI.LookupAccountName(pc, name, IntPtr.Zero, ref sidSize, new StringBuilder(), ref domainSize, ref use);
       int code = Marshal.GetLastWin32Error();
       if (code != ERROR_INSUFFICIENT_BUFFER)

@@ -58,7 +58,7 @@
    [DllImport("advapi32.dll",EntryPoint="ConvertSidToStringSid",CharSet=CharSet.Unicode)]
    public extern static int ConvertSidToStringSid([MarshalAs(UnmanagedType.LPArray)] byte[] pSID, out IntPtr ptrSid);
    [DllImport("Advapi32.dll",EntryPoint="LookupAccountName",SetLastError=true)]
-   public extern static int LookupAccountName(string ServerName, string AccountName, IntPtr Sid, ref int SidSize, StringBuilder DomainName, ref int DomainNameSize, ref Int16 SidUse);
+   public extern static int LookupAccountName(string ServerName, string AccountName, IntPtr Sid, ref int SidSize, StringBuilder DomainName, ref int DomainNameSize, ref SID_NAME_USE SidUse);
    [DllImport("Netapi32.dll",EntryPoint="NetLocalGroupAddMembers",CharSet=CharSet.Unicode)]
    public extern static int NetLocalGroupAddMembers([MarshalAs(UnmanagedType.LPWStr)] string
     servername,[MarshalAs(UnmanagedType.LPWStr)] string groupname,int level, ref
@@ -101,9 +101,8 @@
      if (sidBytes[2] != 0 || sidBytes[3] != 0)
      {
       string temp;
-      // An authority that does not fit in the low four bytes is written in hex. The string uses
-      // the format "2x" as written.
-      temp = string.Format("0x{0:2x}{1:2x}{2:2x}{3:2x}{4:2x}{5:2x}", sidBytes[2], sidBytes[3], sidBytes[4], sidBytes[5], sidBytes[6], sidBytes[7]);
+      // An authority that does not fit in the low four bytes is written as twelve hex digits.
+      temp = string.Format("0x{0:x2}{1:x2}{2:x2}{3:x2}{4:x2}{5:x2}", sidBytes[2], sidBytes[3], sidBytes[4], sidBytes[5], sidBytes[6], sidBytes[7]);
       strSid.Append("-");
       strSid.Append(temp);
      }

@@ -304,7 +304,7 @@ int NetApiBufferFree(void *buffer)
 }
 
 /* Ansi strings (UTF-8 under Mono); the SID is S-1-5-21-RID. Returns 0 with errno set on failure. */
-int LookupAccountName(const char *servername, const char *accountname, unsigned char *sid, int *sidsize, char *domainname, int *domainnamesize, int16_t *siduse)
+int LookupAccountName(const char *servername, const char *accountname, unsigned char *sid, int *sidsize, char *domainname, int *domainnamesize, int *siduse)
 {
   struct pc *p = open_pc(servername);
   struct rec *r;

@@ -119,7 +119,13 @@ namespace Domain_Watcher.Tests
     [Test]
     public void ApplyCarriesOutTheCheckedOperationsAndSavesTheInventory()
     {
-      ((ToolStrip)form.Controls["toolStrip1"]).Items[0].PerformClick();
+      ToolStripItem apply = ((ToolStrip)form.Controls["toolStrip1"]).Items[0];
+      // While the run waits, the button takes no second press.
+      bool enabledWhileRunning = true;
+      form.BeginInvoke(new MethodInvoker(delegate { enabledWhileRunning = apply.Enabled; }));
+      apply.PerformClick();
+      Assert.IsFalse(enabledWhileRunning);
+      Assert.IsTrue(apply.Enabled);
 
       Assert.AreEqual(11, List.Items.Count);
       foreach (ListViewItem li in List.Items)
@@ -194,6 +200,15 @@ namespace Domain_Watcher.Tests
       Assert.IsTrue(office.DeleteSelectedChild(office.Childs[0], true));
       Assert.AreEqual("PC2 PC3", Names(office.Childs));
       Assert.AreEqual(3, db.GET_TABLE("PC").Rows.Count);
+
+      // PC2 is linked to OFFICE before LAB, and unlinking it from LAB keeps the link to OFFICE.
+      db.INSERT_TO("GROUP", Name("LAB"));
+      DBFile.OneToMany lab = db.BuildOneToMany("GROUP", "PC", 2);
+      lab.CreateLink(2, true);
+      Assert.IsTrue(lab.DeleteSelectedChild(lab.Childs[0], true));
+      Assert.AreEqual(0, lab.ChildsCount);
+      office.ReReadChilds();
+      Assert.AreEqual("PC2 PC3", Names(office.Childs));
 
       office.DeleteChilds(false);
       Assert.AreEqual("PC1", Names(db.GET_TABLE("PC").Rows));
