@@ -89,39 +89,37 @@
    {
     StringBuilder strSid = new StringBuilder();
     strSid.Append("S-");
-    short sidRevision = 0;
+    short subAuthorityCount = 0;
     try
     {
      // first byte is the revision
      strSid.Append(sidBytes[0].ToString());
      // next byte is the SubAuthorityCount
-     sidRevision = Convert.ToInt16(sidBytes[1]);
+     subAuthorityCount = sidBytes[1];
 
      // bytes 2 through 7 are the IdentifierAuthority
      if (sidBytes[2] != 0 || sidBytes[3] != 0)
      {
-      string temp;
       // An authority that does not fit in the low four bytes is written as twelve hex digits.
-      temp = string.Format("0x{0:x2}{1:x2}{2:x2}{3:x2}{4:x2}{5:x2}", sidBytes[2], sidBytes[3], sidBytes[4], sidBytes[5], sidBytes[6], sidBytes[7]);
       strSid.Append("-");
-      strSid.Append(temp);
+      strSid.Append(string.Format("0x{0:x2}{1:x2}{2:x2}{3:x2}{4:x2}{5:x2}", sidBytes[2], sidBytes[3], sidBytes[4], sidBytes[5], sidBytes[6], sidBytes[7]));
      }
      else
      {
       // The low four bytes of the authority are read big-endian. For example, 00 00 00 05 gives 5,
       // as in S-1-5-...
-      Int64 iVal = (Int64)(sidBytes[7] + (sidBytes[6] << 8) + (sidBytes[5] << 16) + (sidBytes[4] << 24));
+      Int64 iVal = sidBytes[7] + (sidBytes[6] << 8) + (sidBytes[5] << 16) + (sidBytes[4] << 24);
       strSid.Append("-");
       strSid.Append(iVal);
      }
      // iterate all the SubAuthority
-     int iSubCount = 0;
-     for (int i=0;i<sidRevision;++i) 
+     int iSubOffset = 0;
+     for (int i=0;i<subAuthorityCount;++i) 
      {
-      iSubCount = 8 + (i*4);
+      iSubOffset = 8 + (i*4);
       // Sub-authorities are read with BitConverter, which uses the machine's byte order.
       // Sub-authorities are stored little-endian, so this is right on little-endian Windows hosts.
-      UInt32 iSubAuth = BitConverter.ToUInt32(sidBytes, iSubCount);
+      UInt32 iSubAuth = BitConverter.ToUInt32(sidBytes, iSubOffset);
       strSid.Append("-");
       strSid.Append(iSubAuth.ToString());
      }
