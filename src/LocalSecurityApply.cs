@@ -13,7 +13,7 @@ namespace Domain_Watcher
   {
     private System.Collections.Hashtable LOCAL_GROUPS;
     private System.Collections.ArrayList COMPUTERS;
-    private System.Collections.Hashtable COMPUTES_USERS;
+    private System.Collections.Hashtable COMPUTERS_USERS;
 
     private DBFile.OneToMany Group;
 
@@ -47,7 +47,7 @@ namespace Domain_Watcher
       InitializeComponent();
       
       this.LOCAL_GROUPS = HLOCAL_GROUPS;
-      this.COMPUTES_USERS = HCOMPUTERS_USERS;
+      this.COMPUTERS_USERS = HCOMPUTERS_USERS;
 
       System.Collections.Hashtable Args = new System.Collections.Hashtable();
       Args.Add("NAME", GroupName);
@@ -141,13 +141,13 @@ namespace Domain_Watcher
             }
           }
 
-          DBFile.OneToMany USERS1 = Main.DB.BuildOneToMany("PC", "USER", (long)COMPUTER["ID"]);
+          DBFile.OneToMany LOCAL_USERS = Main.DB.BuildOneToMany("PC", "USER", (long)COMPUTER["ID"]);
 
-          ArrayList USERS_LIST1 = new ArrayList();
-          if (USERS1.ChildsCount > 0)
+          ArrayList LOCAL_USERS_LIST = new ArrayList();
+          if (LOCAL_USERS.ChildsCount > 0)
           {
-            foreach (System.Data.DataRow USER in USERS1.Childs)
-            { USERS_LIST1.Add(((string)USER["Name"]).ToUpper()); }
+            foreach (System.Data.DataRow USER in LOCAL_USERS.Childs)
+            { LOCAL_USERS_LIST.Add(((string)USER["NAME"]).ToUpper()); }
           }
 
           foreach (string group_name in this.LOCAL_GROUPS.Keys)
@@ -182,7 +182,7 @@ namespace Domain_Watcher
                   {
                     li.Tag = "ADD|" + mem + "|" + group_name;
                   }
-                  else if (USERS_LIST1.Contains(mem.ToUpper()))
+                  else if (LOCAL_USERS_LIST.Contains(mem.ToUpper()))
                   {
                     li.Tag = "ADD|" + mem + "|" + group_name;
                   }
@@ -220,12 +220,12 @@ namespace Domain_Watcher
       this.LIST.EndUpdate();
 
       this.Status.Text = "Lookup in local users change";
-      // COMPUTES_USERS maps a computer name to a table of display text and "OP|arg1|arg2" tags.
+      // COMPUTERS_USERS maps a computer name to a table of display text and "OP|arg1|arg2" tags.
       // The key must equal a computer name used for the list groups above, or Groups[C] gives no
       // group.
-      foreach (string C in this.COMPUTES_USERS.Keys)
+      foreach (string C in this.COMPUTERS_USERS.Keys)
       {
-        System.Collections.Hashtable Users = (Hashtable)this.COMPUTES_USERS[C];
+        System.Collections.Hashtable Users = (Hashtable)this.COMPUTERS_USERS[C];
         foreach (string U in Users.Keys)
         {
           ListViewItem li = this.LIST.Items.Add(U);
@@ -508,11 +508,11 @@ namespace Domain_Watcher
       //
       // получаем массив активный задач и собираем его в очередь на обработку
       //
-      bool FLAG = false;
+      bool REFRESH_COUNTED = false;
       foreach (ListViewGroup G in this.LIST.Groups)
       {
         ArrayList lst = new ArrayList();
-        FLAG = false;
+        REFRESH_COUNTED = false;
         foreach (ListViewItem L in G.Items)
         {
           if (L.Checked)
@@ -536,9 +536,9 @@ namespace Domain_Watcher
 
             // RefreshCounter counts computers with at least one checked task, because each such
             // worker refreshes its computer once, after all its tasks.
-            if (!FLAG)
+            if (!REFRESH_COUNTED)
             {
-              FLAG = true;
+              REFRESH_COUNTED = true;
               Interlocked.Increment(ref this.RefreshCounter);
             }
           }
