@@ -74,8 +74,8 @@ namespace Domain_Watcher
     {
       try
       {
-        this.LIST.Columns[0].Width = Convert.ToInt32(this.LIST.Width / 2);
-        this.LIST.Columns[1].Width = Convert.ToInt32(this.LIST.Width / 2);
+        this.LIST.Columns[0].Width = this.LIST.Width / 2;
+        this.LIST.Columns[1].Width = this.LIST.Width / 2;
       }
       catch { }
       
@@ -86,8 +86,8 @@ namespace Domain_Watcher
     {
       try
       {
-        this.LIST.Columns[0].Width = Convert.ToInt32(this.LIST.Width / 2);
-        this.LIST.Columns[1].Width = Convert.ToInt32(this.LIST.Width / 2);
+        this.LIST.Columns[0].Width = this.LIST.Width / 2;
+        this.LIST.Columns[1].Width = this.LIST.Width / 2;
       }
       catch { }
     }
@@ -96,8 +96,8 @@ namespace Domain_Watcher
     {
       try
       {
-        this.LIST.Columns[0].Width = Convert.ToInt32(this.LIST.Width / 2);
-        this.LIST.Columns[1].Width = Convert.ToInt32(this.LIST.Width / 2);
+        this.LIST.Columns[0].Width = this.LIST.Width / 2;
+        this.LIST.Columns[1].Width = this.LIST.Width / 2;
       }
       catch { }
 
@@ -106,7 +106,6 @@ namespace Domain_Watcher
 
       this.LIST.BeginUpdate();
 
-      NetFunc net = new NetFunc();
       if (this.Group.ChildsCount > 0)
       {
         foreach (System.Data.DataRow COMPUTER in this.Group.Childs)
@@ -120,7 +119,7 @@ namespace Domain_Watcher
           System.Threading.Thread.Sleep(new TimeSpan(10));
 
           //
-          // i. Получаем массив USER_GROUP_MEMBER[] для каждой USER_GROUP на PC
+          // Получаем массив USER_GROUP_MEMBER[] для каждой USER_GROUP на PC
           //
           Hashtable USER_GROUPS_HT = new Hashtable();
           DBFile.OneToMany USER_GROUP = Main.DB.BuildOneToMany("PC", "USER_GROUP", (long)COMPUTER["ID"]);
@@ -234,7 +233,7 @@ namespace Domain_Watcher
           li.Group = this.LIST.Groups[C];
           // The operation name before the first '|' doubles as the image key, so it must be one of
           // the keys set on imageList1.
-          li.ImageKey = Users[U].ToString().Split(Convert.ToChar("|"))[0];
+          li.ImageKey = Users[U].ToString().Split('|')[0];
           li.Checked = true;
         }
       }
@@ -519,7 +518,7 @@ namespace Domain_Watcher
           {
             // Tags must have at least three '|'-separated fields, for example "ADD|user|group"
             // gives IN = {"ADD","user","group"}.
-            string[] IN = ((string)L.Tag).Split(Convert.ToChar("|"));
+            string[] IN = ((string)L.Tag).Split('|');
             string[] OUT = new String[5];
             OUT[0] = IN[0];
             OUT[1] = IN[1];
