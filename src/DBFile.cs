@@ -181,28 +181,28 @@
    /// </summary>
    public ArrayList SELECT_DISTINCT(string TableName,string ColumnName)
    {
-    ArrayList t1=new ArrayList();
-    ArrayList t2=new ArrayList();
+    ArrayList values=new ArrayList();
+    ArrayList rows=new ArrayList();
     foreach(DataRow row in DS.Tables[TableName].Rows)
     {
-     if(!t1.Contains(row[ColumnName]))
+     if(!values.Contains(row[ColumnName]))
      {
-      t2.Add(row);
-      t1.Add(row[ColumnName]);
+      rows.Add(row);
+      values.Add(row[ColumnName]);
      }
     }
-    return t2;
+    return rows;
    }
    public ArrayList SELECT_DISTINCT(string TableName,string ColumnName,Hashtable WHERE_NAMES_VALUES)
    {
-    ArrayList t1=new ArrayList();
-    ArrayList t2=new ArrayList();
+    ArrayList rows=new ArrayList();
+    ArrayList values=new ArrayList();
     bool found;
     foreach(DataRow row in DS.Tables[TableName].Rows)
     {
      // The duplicate check runs before the filter, so a value already taken by a matching row is
      // skipped without testing the filter again.
-     if(!t2.Contains(row[ColumnName]))
+     if(!values.Contains(row[ColumnName]))
      {
       found=true;
       foreach(string ss in WHERE_NAMES_VALUES.Keys)
@@ -217,12 +217,12 @@
       }
       if(found)
       {
-       t1.Add(row);
-       t2.Add(row[ColumnName]);
+       rows.Add(row);
+       values.Add(row[ColumnName]);
       }
      }
     }
-    return t1;
+    return rows;
    }
    public void INSERT_TO(string TableName,Hashtable NAMES_VALUES)
    {
@@ -360,13 +360,13 @@
     private Int64 UpdateTheChildsArray(Int64 KeyValue)
     {
      ArrayList ChildsIDs=new ArrayList();
-     ArrayList IndexIDs=new ArrayList();
+     ArrayList IndexRows=new ArrayList();
      foreach(DataRow row in TableIndexInt.Rows)
      {
       if(row[TableMeInt.TableName].Equals(KeyValue))
       {
        ChildsIDs.Add(row[TableChildsInt.TableName]);
-       IndexIDs.Add(row);
+       IndexRows.Add(row);
       }
      } 
      this.Childs=new DataRow[ChildsIDs.Count];
@@ -390,7 +390,7 @@
      }
      Indexes=new DataRow[ChildsIDs.Count];
      i=0;
-     foreach(DataRow row in IndexIDs)
+     foreach(DataRow row in IndexRows)
      {
       Indexes[i]=row;
       i++;
